@@ -142,9 +142,6 @@ public class Component : Object
 
     public T? GetComponentInChildren<T>(bool includeInactive = false) where T : class =>
         gameObject.GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
-
-    internal IEnumerable<T> GetComponentsInChildren<T>(bool includeInactive) where T : class =>
-        gameObject.GetComponentsInChildren<T>(includeInactive);
 }
 
 public class Behaviour : Component
