@@ -123,10 +123,6 @@ public sealed class StartAndRegisterTests
 [Collection("Pack")]
 public sealed class MetadataAndTabTests
 {
-    public MetadataAndTabTests(PackFixture pack)
-    {
-    }
-
     [Fact]
     public void Metadata_is_applied_after_every_rebuild()
     {
