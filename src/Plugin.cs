@@ -1,16 +1,6 @@
-using System.Collections.Concurrent;
 using System.IO;
-using System.IO.Compression;
-using System.Reflection.Emit;
-using System.Runtime.CompilerServices;
 using BepInEx;
-using BepInEx.Configuration;
-using BepInEx.Bootstrap;
 using HarmonyLib;
-using TooManyEmotes;
-using UnityEngine;
-using UnityEngine.UI;
-using TMPro;
 
 namespace TorreDex;
 
