@@ -9,9 +9,9 @@ namespace TorreDex;
 internal readonly record struct FentatoEmoteDef(
     string Key,
     string DisplayName,
-    string? PrimaryAnimPath,
+    string PrimaryAnimPath,
     string? LoopAnimPath,
-    string? PrimaryAudioPath,
+    string PrimaryAudioPath,
     string? LoopAudioPath,
     bool CanMove,
     bool IsDuplicateTitle);
