@@ -348,19 +348,19 @@ internal static class FentatoEmoteLoader
         // are derived from the prefab and not from current values, so repeated calls do not
         // compound.
         var scale = Mathf.Clamp(7.5f / tabCount, 0.58f, 1f);
-        var menuEmotes = TooManyEmotes.Plugin.radialMenuPrefab != null
+        var prefabLoadouts = TooManyEmotes.Plugin.radialMenuPrefab != null
             ? TooManyEmotes.Plugin.radialMenuPrefab.transform.Find("MenuUI/EmoteLoadouts")
             : null;
 
         var loadoutsLayout = loadoutsParent.GetComponent<VerticalLayoutGroup>();
-        var prefabLayout = menuEmotes != null ? menuEmotes.GetComponent<VerticalLayoutGroup>() : null;
+        var prefabLayout = prefabLoadouts != null ? prefabLoadouts.GetComponent<VerticalLayoutGroup>() : null;
         if (loadoutsLayout != null && prefabLayout != null)
         {
             loadoutsLayout.spacing = prefabLayout.spacing * scale;
         }
 
-        var prefabChild = menuEmotes != null && menuEmotes.childCount > 0
-            ? menuEmotes.GetChild(0).GetComponent<RectTransform>()
+        var prefabChild = prefabLoadouts != null && prefabLoadouts.childCount > 0
+            ? prefabLoadouts.GetChild(0).GetComponent<RectTransform>()
             : null;
         var prefabLayoutElement = prefabChild != null
             ? prefabChild.GetComponent<LayoutElement>()
@@ -439,9 +439,9 @@ internal static class FentatoEmoteLoader
 
         // Without a layout group the whole list is scaled instead, with a higher floor. For
         // example, 13 tabs give 0.72.
-        if (loadoutsLayout == null && menuEmotes != null)
+        if (loadoutsLayout == null && prefabLoadouts != null)
         {
-            loadoutsParent.localScale = menuEmotes.localScale * Mathf.Clamp(7.5f / tabCount, 0.72f, 1f);
+            loadoutsParent.localScale = prefabLoadouts.localScale * Mathf.Clamp(7.5f / tabCount, 0.72f, 1f);
         }
 
         if (loadoutsParent is RectTransform rootRect)
