@@ -4,7 +4,7 @@ namespace TorreDex;
 /// Describes one emote by file paths under assets/. Every row sets both primary paths, and the two
 /// Loop paths are set independently of each other. Internet Yamero has a loop animation but no loop
 /// audio. Za Lesami and PSL have loop audio but no loop animation. Dancin Domino and Lucid Dreams
-/// have both. As a record struct, two values with the same fields compare equal.
+/// have both.
 /// </summary>
 internal readonly record struct FentatoEmoteDef(
     string Key,
