@@ -635,11 +635,10 @@ internal static class FentatoEmoteLoader
     /// </summary>
     private static void ResolveAudioManagerFields()
     {
-        var t = typeof(AudioManager);
-        _loadedAudioClipsField = AccessTools.Field(t, "loadedAudioClips");
-        _loadedAudioClipsDmcaFreeField = AccessTools.Field(t, "loadedAudioClipsDmcaFree");
-        _audioClipsDictDmcaField = AccessTools.Field(t, "audioClipsDictDmca");
-        _audioClipsDictDmcaFreeField = AccessTools.Field(t, "audioClipsDictDmcaFree");
+        _loadedAudioClipsField = AccessTools.Field(typeof(AudioManager), "loadedAudioClips");
+        _loadedAudioClipsDmcaFreeField = AccessTools.Field(typeof(AudioManager), "loadedAudioClipsDmcaFree");
+        _audioClipsDictDmcaField = AccessTools.Field(typeof(AudioManager), "audioClipsDictDmca");
+        _audioClipsDictDmcaFreeField = AccessTools.Field(typeof(AudioManager), "audioClipsDictDmcaFree");
         _complementaryEmotesDefaultField = AccessTools.Field(typeof(EmotesManager), "complementaryEmotesDefault");
     }
 
